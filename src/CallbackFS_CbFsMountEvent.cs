@@ -1,0 +1,7 @@
+namespace CallbackFS {
+	/// <summary>
+	/// Carries only the sender; no per-request data.
+	/// </summary>
+	public delegate void CbFsMountEvent(CallbackFileSystem Sender);
+
+}

@@ -1,0 +1,6 @@
+namespace CallbackFS {
+	/// <summary>
+	/// Carries only the sender.
+	/// </summary>
+	public delegate void CbFsUnmountEvent(CallbackFileSystem Sender);
+}
