@@ -283,6 +283,28 @@ namespace CallbackFS
             return (mStorageID != UInt32.MaxValue);
         }
 
+        [return: MarshalAs(UnmanagedType.U1)]
+        private bool GetActive()
+        {
+            return (GetStoragePresent() && (Module1.CbFsMediaMounted(mStorageID) != 0));
+        }
+
+        private int GetMountingPointCount()
+        {
+            Int32 Count;
+            CheckActive();
+            if (Module1.CbFsGetMountingPointCount(mStorageID, out Count) == 0) throw new ECBFSError(Module1.iz());
+            return Count;
+        }
+
+        /// <summary>
+        /// Called by Dispose: deletes a storage that is still there, forcing the unmount.
+        /// </summary>
+        private void jk()
+        {
+            DeleteStorage(true);
+        }
+
         #endregion
 
 
@@ -302,6 +324,35 @@ namespace CallbackFS
 
 
 		#region EventFunctions
+
+		/// <summary>
+		/// What the driver calls for each request on this storage. Args holds the handler's
+		/// arguments after Sender and gets its ref results back. Answers 0, the ErrorCode of an
+		/// ECBFSError that the handler threw, or 1359 for any other exception. A request whose
+		/// handler is not set succeeds and does nothing.
+		/// </summary>
+		internal unsafe UInt32 ServeRequest(CBFS_VCB *VCB, Delegate Handler, Object[] Args)
+		{
+			mVCB = new IntPtr(VCB);
+			if (Handler == null) return 0;
+			Object[] HandlerArgs = new Object[Args.Length + 1];
+			HandlerArgs[0] = this;
+			Args.CopyTo(HandlerArgs, 1);
+			try
+			{
+				Handler.DynamicInvoke(HandlerArgs);
+			}
+			catch (System.Reflection.TargetInvocationException e)
+			{
+				ECBFSError Error = e.InnerException as ECBFSError;
+				return (Error != null)? (UInt32)(Error.ErrorCode): 1359;
+			}
+			finally
+			{
+				Array.Copy(HandlerArgs, 1, Args, 0, Args.Length);
+			}
+			return 0;
+		}
 
 		#endregion
 
@@ -381,6 +432,34 @@ namespace CallbackFS
 		/// Sets the key for all instances at once.
 		/// </summary>
 		public static void SetRegistrationKey(String key) { mLicenseKey = key; }
+
+		/// <summary>
+		/// Asks the driver for a storage of StorageType and StorageCharacteristics, and registers
+		/// the event that tells of its destruction.
+		/// </summary>
+		public unsafe void CreateStorage()
+		{
+			UInt32 StorageID;
+			CheckInactive();
+			if (Module1.CbFsCreateStorage((UInt32)(mStorageType), (UInt32)(mStorageCharacteristics), out StorageID) == 0) throw new ECBFSError(Module1.iz());
+			mStorageID = StorageID;
+			mStorageDestroyedEvent = Module1.CreateEvent(1, 0);
+			Module1.CbFsSetStorageDestroyedNotification(mStorageID, mStorageDestroyedEvent);
+		}
+
+		/// <summary>
+		/// Registers this component as the storage's callbacks, then applies the cache and
+		/// process restriction settings stored while no media was mounted.
+		/// </summary>
+		public void MountMedia(int Timeout)
+		{
+			CheckActive();
+			if (Module1.CbFsRegisterCallback(mStorageID, this, (UInt32)(Timeout)) == 0) throw new ECBFSError(Module1.iz());
+			DisableMetaDataCache(mDisableMetaDataCache);
+			DisableFileCache(mDisableFileCache);
+			ProcessRestrictionsEnabled = mProcessRestrictions;
+		}
+
 		public unsafe void SetIcon(String IconId)
 		{
 			CheckActive();
@@ -488,6 +567,24 @@ namespace CallbackFS
 
 			GetMountingPoint(Index, out MountingPoint, out MountingPointType, out MountedDeviceGuid);
 			DeleteMountingPoint(MountingPoint, MountingPointType, MountedDeviceGuid);
+		}
+
+		/// <summary>
+		/// Flags are the CBFS_SYMLINK_* values; AddMountingPoint's points are CBFS_SYMLINK_SIMPLE.
+		/// </summary>
+		public void GetMountingPoint(int Index, out String MountingPoint, out UInt32 Flags, out LUID AuthenticationId)
+		{
+			CheckActive();
+			if (Module1.CbFsGetMountingPoint(mStorageID, Index, out MountingPoint, out Flags, out AuthenticationId) == 0) throw new ECBFSError(Module1.iz());
+		}
+
+		public unsafe void DeleteMountingPoint(String MountingPoint, UInt32 Flags, LUID AuthenticationId)
+		{
+			CheckActive();
+			fixed (char *MountingPoint_cs = MountingPoint + "\0")
+			{
+				if (Module1.CbFsDeleteMountingPoint(mStorageID, MountingPoint_cs, Flags, AuthenticationId) == 0) throw new ECBFSError(Module1.iz());
+			}
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -719,11 +816,7 @@ namespace CallbackFS
 		public CbFsCloseFileEvent OnCloseFile { get { return mOnCloseFile; } set { SetOnCloseFile(value); } }
 		public CbFsGetFileInfoEvent OnGetFileInfo { get { return mOnGetFileInfo; } set { SetOnGetFileInfo(value); } }
 		public CbFsEnumerateDirectoryEvent OnEnumerateDirectory { get { return mOnEnumerateDirectory; } set { SetOnEnumerateDirectory(value); } }
-		/// <summary>
-		/// Writes the field directly instead of going through SetOnCloseEnumeration, so no active
-		/// check applies.
-		/// </summary>
-		public CbFsCloseEnumerationEvent OnCloseEnumeration { get { return mOnCloseEnumeration; } set { mOnCloseEnumeration = value; } }
+		public CbFsCloseEnumerationEvent OnCloseEnumeration { get { return mOnCloseEnumeration; } set { SetOnCloseEnumeration(value); } }
 		public CbFsSetAllocationSizeEvent OnSetAllocationSize { get { return mOnSetAllocationSize; } set { SetOnSetAllocationSize(value); } }
 		public CbFsSetEndOfFileEvent OnSetEndOfFile { get { return mOnSetEndOfFile; } set { SetOnSetEndOfFile(value); } }
 		public CbFsSetFileAttributesEvent OnSetFileAttributes { get { return mOnSetFileAttributes; } set { SetOnSetFileAttributes(value); } }

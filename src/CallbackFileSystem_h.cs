@@ -1,4 +1,6 @@
+using System;
 using System.Drawing.Design;
+using System.Runtime.InteropServices;
 
 namespace CallbackFS
 {
@@ -14,6 +16,16 @@ namespace CallbackFS
 	#endregion
 
 	#region Structures
+
+	/// <summary>
+	/// The driver's block for the request being served: who sent it and how long it may take.
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential)]
+	internal struct CBFS_VCB
+	{
+		public IntPtr OriginatorToken;
+		public UInt32 Timeout;
+	}
 
 	#endregion
 

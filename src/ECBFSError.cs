@@ -41,6 +41,14 @@ namespace CallbackFS
         }
 
         /// <summary>
+        /// Creates a new instance of the error class for a code, with the message for that code.
+        /// </summary>
+        /// <param name="ErrorCode">Error code received from the component</param>
+        public ECBFSError(UInt32 ErrorCode) : this(GetMessageFromErrorCode(ErrorCode), ErrorCode)
+        {
+        }
+
+        /// <summary>
         /// Reserved
         /// </summary>
         private void Reserved()

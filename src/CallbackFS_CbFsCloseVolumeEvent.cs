@@ -1,0 +1,6 @@
+namespace CallbackFS {
+	/// <summary>
+	/// Carries only the sender.
+	/// </summary>
+	public delegate void CbFsCloseVolumeEvent(CallbackFileSystem Sender);
+}
