@@ -2,8 +2,8 @@ using System;
 
 namespace CallbackFS {
 	/// <summary>
-	/// Despite its name, FileInfo here is a plain path string.
+	/// Reports through the ref parameter whether the directory FileName holds no entries.
 	/// </summary>
-	public delegate void CbFsIsDirectoryEmptyEvent(CallbackFileSystem Sender, String FileInfo, ref Boolean IsEmpty);
+	public delegate void CbFsIsDirectoryEmptyEvent(CallbackFileSystem Sender, String FileName, ref Boolean IsEmpty);
 
 }

@@ -107,7 +107,7 @@ namespace CallbackFS
 		private CbFsGetFileSecurityEvent mOnGetFileSecurity;
 		private CbFsGetFileNameByFileIdEvent mOnGetFileNameByFileId;
 		private CbFsFlushFileEvent mOnFlushFile;
-		private CbFsStorageEjectedEvent mOnStorageDestroyed;
+		private CbFsStorageEjectedEvent mOnStorageEjected;
 
         #region Virtual Functions
 
@@ -260,7 +260,7 @@ namespace CallbackFS
 		/// </summary>
 		private void SetOnStorageEjected(CbFsStorageEjectedEvent Value)
 		{
-			mOnStorageDestroyed = Value;
+			mOnStorageEjected = Value;
 		}
 
         private void SetStorageCharacteristics(Int32 Value)
@@ -411,7 +411,7 @@ namespace CallbackFS
 	            mOnGetFileSecurity = null;
 	            mOnGetFileNameByFileId = null;
 				mOnFlushFile = null;
-	            mOnStorageDestroyed = null;
+	            mOnStorageEjected = null;
 
 				completed = true;
 			}
@@ -563,10 +563,10 @@ namespace CallbackFS
 		{
 			UInt32 MountingPointType;
 			String MountingPoint = default(String);
-			LUID MountedDeviceGuid;
+			LUID AuthenticationId;
 
-			GetMountingPoint(Index, out MountingPoint, out MountingPointType, out MountedDeviceGuid);
-			DeleteMountingPoint(MountingPoint, MountingPointType, MountedDeviceGuid);
+			GetMountingPoint(Index, out MountingPoint, out MountingPointType, out AuthenticationId);
+			DeleteMountingPoint(MountingPoint, MountingPointType, AuthenticationId);
 		}
 
 		/// <summary>
@@ -827,7 +827,7 @@ namespace CallbackFS
 		public CbFsWriteFileEvent OnWriteFile { get { return mOnWriteFile; } set { SetOnWrite(value); } }
 		public CbFsGetFileNameByFileIdEvent OnGetFileNameByFileId { get { return mOnGetFileNameByFileId; } set { SetOnGetFileNameByFileId(value); } }
 		public CbFsFlushFileEvent OnFlushFile { get { return mOnFlushFile; } set { SetOnFlushFile(value); } }
-		public CbFsStorageEjectedEvent OnStorageEjected { get { return mOnStorageDestroyed; } set { SetOnStorageEjected(value); } }
+		public CbFsStorageEjectedEvent OnStorageEjected { get { return mOnStorageEjected; } set { SetOnStorageEjected(value); } }
 
         #endregion
 

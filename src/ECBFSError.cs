@@ -110,7 +110,7 @@ namespace CallbackFS
         /// <summary>
         /// Releases the resources used by the object.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
         }
 
