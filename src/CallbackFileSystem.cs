@@ -562,7 +562,7 @@ namespace CallbackFS
 		public void DeleteMountingPoint(int Index)
 		{
 			UInt32 MountingPointType;
-			String MountingPoint = default(String);
+			String MountingPoint;
 			LUID AuthenticationId;
 
 			GetMountingPoint(Index, out MountingPoint, out MountingPointType, out AuthenticationId);
@@ -775,7 +775,7 @@ namespace CallbackFS
 			{
 				// Stored even when inactive, and also when the native call then fails and throws.
 				// The property is write-only.
-				mProcessRestrictions = ((value == true)? true:false);
+				mProcessRestrictions = value;
 				if (Active) if (Module1.CbFsEnableProcessRestriction(mStorageID, (value)? 1: 0) == 0) throw new ECBFSError(Module1.iz());
 			}
 		}
