@@ -55,7 +55,7 @@ namespace CallbackFS
         private uint mStorageID;
         private CbFsStorageType mStorageType;
         /// <summary>
-        /// Starts as removable media, the same value the constructor assigns.
+        /// Starts as removable media.
         /// </summary>
         private Int32 mStorageCharacteristics = (int)scRemovableMedia;
         private bool mSerializeCallbacks = false;
@@ -357,71 +357,12 @@ namespace CallbackFS
 		#endregion
 
 		/// <summary>
-		/// Every field is set again here even though the declarations already give the same values.
+		/// The other fields start with the values that their declarations give.
 		/// </summary>
-		public unsafe CallbackFileSystem()
+		public CallbackFileSystem()
         {
 			mStorageID = UInt32.MaxValue;
 			mStorageType = CbFsStorageType.stDisk;
-			mStorageCharacteristics = ((int)scRemovableMedia);
-			mSerializeCallbacks = false;
-			mVCB = System.IntPtr.Zero;
-			mThreadPoolSize = 65535;
-			mCallAllOpenCloseCallbacks = false;
-			mProcessRestrictions = false;
-			mShortFileNameSupport = false;
-			mMaxFileNameLength = 260;
-			mMaxFilePathLength = 32767;
-			mSectorSize = 512;
-			mTag = null;
-			mStorageDestroyedEvent = null;
-			mDisableMetaDataCache = false;
-			mDisableFileCache = false;
-			mUseFileCreationFlags = false;
-			// If the body does not finish, the finally block disposes the Component base before
-			// the exception leaves the constructor.
-			bool completed = false;
-			try
-			{
-	            mOnMount = null;
-	            mOnUnmount = null;
-	            mOnGetVolumeSize = null;
-	            mOnGetVolumeLabel = null;
-	            mOnSetVolumeLabel = null;
-	            mOnGetVolumeId = null;
-	            mOnOpenVolume = null;
-	            mOnCloseVolume = null;
-	            mOnCreateFile = null;
-	            mOnOpenFile = null;
-	            mOnCloseFile = null;
-	            mOnGetFileInfo = null;
-	            mOnEnumerateDirectory = null;
-	            mOnSetAllocationSize = null;
-	            mOnSetEndOfFile = null;
-	            mOnSetFileAttributes = null;
-	            mOnCanFileBeDeleted = null;
-	            mOnDeleteFile = null;
-	            mOnRenameOrMoveFile = null;
-	            mOnReadFile = null;
-	            mOnWriteFile = null;
-	            mOnCloseEnumeration = null;
-	            mOnIsDirectoryEmpty = null;
-	            mOnEnumerateNamedStreams = null;
-	            mOnSetFileSecurity = null;
-	            mOnGetFileSecurity = null;
-	            mOnGetFileNameByFileId = null;
-				mOnFlushFile = null;
-	            mOnStorageEjected = null;
-
-				completed = true;
-			}
-			finally
-			{
-				if (!completed)
-				{
-					base.Dispose(true);
-				}
-			}
 		}
 
         #endregion
